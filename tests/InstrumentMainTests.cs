@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -52,6 +53,16 @@ namespace Agilent.SA.xSA.Tests
             Start powerupConfig = new Start("/ProcessConfig:N90XA_2 /PowerupConfig:Default");
             Assert.Empty(powerupConfig.Captions);
             Assert.Equal("N9020B MXA Signal Analyzer (second)", powerupConfig.Title);
+
+            string copy = Path.Combine(Path.GetTempPath(), "ConfigureApplications");
+            File.Copy("/bin/sleep", copy, true);
+            using (Process configureApplications = Process.Start(copy, "60"))
+            {
+                Start withConfigureApplications = new Start("");
+                configureApplications.Kill();
+                Assert.Equal(new[] { "Signal Analyzer" }, withConfigureApplications.Captions);
+                Assert.False(withConfigureApplications.PoweredUp);
+            }
         }
 
         [Fact]

@@ -605,7 +605,12 @@ namespace Agilent.SA.xSA
             DiagRuntimeIntervalTimer configAppCheckTimer = new DiagRuntimeIntervalTimer("Check for ConfigApps already running", DiagRuntimeCategory.PowerUp);
             try
             {
-                ConfigureApplicationsExecuting();
+                if (ConfigureApplicationsExecuting())
+                {
+                    SingleApplication.ReleaseSingleInstance();
+                    diagStats.Dispose();
+                    return;
+                }
 
                 configAppCheckTimer.Stop();
 
@@ -729,7 +734,7 @@ namespace Agilent.SA.xSA
             return true;
         }
 
-        internal static void ConfigureApplicationsExecuting()
+        internal static bool ConfigureApplicationsExecuting()
         {
             string configureApplicationsExe = @"ConfigureApplications.exe";
             if (ProcessControl.IsProcessRunning(configureApplicationsExe))
@@ -741,7 +746,9 @@ namespace Agilent.SA.xSA
 
                 // exit as we can't run
                 System.Windows.Forms.Application.Exit();
+                return true;
             }
+            return false;
         }
 
         /// <summary>
