@@ -100,9 +100,9 @@ namespace Agilent.SA.xSA
                 {
                     Keysight.Ccl.Api.StatusSystem.RegisterMessageCatalog(typeof(CommonResources));
                 }
-                catch (Exception i)
+                catch (Exception ex)
                 {
-                    Trace.WriteLine(i.ToString());
+                    Trace.WriteLine(ex.ToString());
                 }
 
                 if (UpdateHomePage() == false)
@@ -386,10 +386,10 @@ namespace Agilent.SA.xSA
                 _diagStats.AddElapsedMs(DiagRuntimeCategory.PowerUp, "Create DPD Reference Vector Container", powerUp.ElapsedMilliseconds);
                 powerUp.Reset();
 
-                Thread pp = new Thread(new ThreadStart(ProcessPowerUp));
-                pp.SetApartmentState(ApartmentState.STA);
-                pp.Name = "PowerUp";
-                pp.Start();
+                Thread powerUpThread = new Thread(new ThreadStart(ProcessPowerUp));
+                powerUpThread.SetApartmentState(ApartmentState.STA);
+                powerUpThread.Name = "PowerUp";
+                powerUpThread.Start();
                 RemoveSplashScreen();
                 ((IHostPresentation)_mainForm).Run();                
                 DisconnectEvents();
@@ -398,9 +398,6 @@ namespace Agilent.SA.xSA
             {
                 MessageLogger.Instance.PublishException("Run", e);
                 SaveHWStat();
-            }
-            finally
-            {
             }
 
             IHostLifeCycle lifeCycle = InstrumentServiceProvider.GetService<IHostLifeCycle>();
@@ -475,7 +472,7 @@ namespace Agilent.SA.xSA
                                                   MessageBoxIcon.Question);
                 if (dr == DialogResult.Yes)
                 {
-                    string args = string.Format("isNewer {1}", true, newestFileName);
+                    string args = string.Format("isNewer {0}", newestFileName);
                     Process.Start(Path.Combine(System.Windows.Forms.Application.StartupPath, "BackupRestoreAlignDataWizard.exe"), args);
                     return true;
                 }
@@ -497,8 +494,8 @@ namespace Agilent.SA.xSA
 
             if (_mainForm == null)
                 Environment.Exit(-1);
-            var x = (_mainForm as ISystemExit);
-            if (x != null) x.PrepareForExit += OnApplicationExit;
+            var systemExit = _mainForm as ISystemExit;
+            if (systemExit != null) systemExit.PrepareForExit += OnApplicationExit;
             InstrumentServiceProvider.AddService<IContainerForm>(_mainForm);
 
             _mainForm.Activated += OnMainFormActivatedRemoveSplashScreen;
