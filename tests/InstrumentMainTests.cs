@@ -124,6 +124,7 @@ namespace Agilent.SA.xSA.Tests
                 File.Delete(noiseFloor);
                 Start held = new Start("");
                 Assert.True(held.InternalSourceWhileShown);
+                Assert.Contains("Internal Source Data Service Creation: ", held.Log);
                 Assert.DoesNotContain("Power-on alignments run", held.Log);
                 Assert.Contains("Characterizing noise floor...", held.Log);
                 Assert.True(File.Exists(noiseFloor));

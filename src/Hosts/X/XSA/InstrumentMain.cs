@@ -255,7 +255,7 @@ namespace Agilent.SA.xSA
 
                     // Add the Internal Source Data Service to our services
                     InstrumentServiceProvider.AddService<IInternalSourceCtrlDataService>(_internalSourceCtrlDataService);
-                    preparePowerupTimer.Stop(" Internal source Data Service Creation");
+                    preparePowerupTimer.Stop("Internal Source Data Service Creation");
                     #endregion
                 }
 
